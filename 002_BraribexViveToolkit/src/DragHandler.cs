@@ -1,0 +1,6 @@
+namespace Braribex.ViveToolkit
+{
+    public class DragHandler
+    {
+    }
+}

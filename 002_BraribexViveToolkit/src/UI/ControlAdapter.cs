@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Braribex.ViveToolkit.UI
+{
+    /// <summary>
+    /// Exposes the Selectable set in the inspector; code can only read it.
+    /// </summary>
+    public class ControlAdapter : TextAdapter
+    {
+        #region Properties
+
+        [SerializeField]
+        private Selectable _selectable = null;
+        public Selectable selectable
+        {
+            get
+            {
+                return _selectable;
+            }
+        }
+
+        #endregion
+    }
+}
