@@ -41,7 +41,7 @@ namespace Braribex.ViveToolkit
 		private void LateUpdate()
 		{
 			// Checked before the active test, so the same key can switch the controller back on.
-			if (Input.GetKeyDown(toggleActive))
+			if (UnityEngine.Input.GetKeyDown(toggleActive))
 			{
 				active = !active;
 			}
@@ -56,9 +56,9 @@ namespace Braribex.ViveToolkit
 				// Yaw is read back from the transform, but pitch lives in rotationY.
 				// localEulerAngles reports 0 to 360, so reading pitch back would turn −10 into 350
 				// and break the clamp.
-				float rotationX = transform.localEulerAngles.y + Input.GetAxis(mouseX) * sensitivity.x;
+				float rotationX = transform.localEulerAngles.y + UnityEngine.Input.GetAxis(mouseX) * sensitivity.x;
 
-				rotationY += Input.GetAxis(mouseY) * sensitivity.y;
+				rotationY += UnityEngine.Input.GetAxis(mouseY) * sensitivity.y;
 				rotationY = Mathf.Clamp(rotationY, yRange.x, yRange.y);
 
 				// Pitch is negated so that positive mouse Y input tilts the view upward.
@@ -66,11 +66,11 @@ namespace Braribex.ViveToolkit
 			}
 			else if (axes == RotationAxes.MouseX)
 			{
-				transform.Rotate(0, Input.GetAxis(mouseX) * sensitivity.x, 0);
+				transform.Rotate(0, UnityEngine.Input.GetAxis(mouseX) * sensitivity.x, 0);
 			}
 			else
 			{
-				rotationY += Input.GetAxis(mouseY) * sensitivity.y;
+				rotationY += UnityEngine.Input.GetAxis(mouseY) * sensitivity.y;
 				rotationY = Mathf.Clamp(rotationY, yRange.x, yRange.y);
 
 				transform.localEulerAngles = new Vector3(-rotationY, transform.localEulerAngles.y, 0);
@@ -78,16 +78,16 @@ namespace Braribex.ViveToolkit
 
 			// Input.GetAxis throws ArgumentException for an axis name not set up in the Input
 			// Manager.
-			float v = Input.GetAxis(verticallAxis);
-			float h = Input.GetAxis(horizontalAxis);
+			float v = UnityEngine.Input.GetAxis(verticallAxis);
+			float h = UnityEngine.Input.GetAxis(horizontalAxis);
 			float down_up = 0;
 
 			// Holding both keys cancels out to zero.
-			if (Input.GetKey(up))
+			if (UnityEngine.Input.GetKey(up))
 			{
 				down_up++;
 			}
-			if (Input.GetKey(down))
+			if (UnityEngine.Input.GetKey(down))
 			{
 				down_up--;
 			}

@@ -38,7 +38,7 @@ namespace Braribex.ViveToolkit
 				// Down, held and up are tested separately, so in the frame the key goes down both
 				// onKeyDown and onKeyPress fire. Input.GetKeyDown throws ArgumentException for an
 				// unknown key name.
-				if (Input.GetKeyDown(key))
+				if (UnityEngine.Input.GetKeyDown(key))
 				{
 					onKeyDown.Invoke();
 				}
@@ -46,7 +46,7 @@ namespace Braribex.ViveToolkit
 
 			if (onKeyPress != null)
 			{
-				if (Input.GetKey(key))
+				if (UnityEngine.Input.GetKey(key))
 				{
 					onKeyPress.Invoke();
 				}
@@ -54,7 +54,7 @@ namespace Braribex.ViveToolkit
 
 			if (onKeyUp != null)
 			{
-				if (Input.GetKeyUp(key))
+				if (UnityEngine.Input.GetKeyUp(key))
 				{
 					onKeyUp.Invoke();
 				}

@@ -21,5 +21,19 @@ namespace Braribex.ViveToolkit.UI
         }
 
         #endregion
+
+
+
+        #region Functions
+
+        /// <summary>
+        /// The selectable set in the inspector as T, or null when it is not a T.
+        /// </summary>
+        public T GetControl<T>() where T : Selectable
+        {
+            return _selectable as T;
+        }
+
+        #endregion
     }
 }

@@ -13,7 +13,7 @@ namespace Braribex.ViveToolkit.UI
         #region Properties
 
         [SerializeField]
-        private CanvasStateController.State normalState = CanvasStateController.State.Hidden;
+        private CanvasStateController.State normalState = CanvasStateController.State.Off;
         [SerializeField]
         private List<CanvasStateController> targetViews = new List<CanvasStateController>();
         [SerializeField]

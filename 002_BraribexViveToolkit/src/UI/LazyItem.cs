@@ -116,11 +116,11 @@ namespace Braribex.ViveToolkit.UI
         {
             if(targetView != null)
             {
-                // Hidden maps to Invisible whatever the active flag says; a visible item shows
-                // Active when active and Idle otherwise.
+                // Hidden maps to Off whatever the active flag says; a visible item shows
+                // Active when active and On otherwise.
                 targetView.state = visible ?
-                    active ? CanvasStateController.State.Active : CanvasStateController.State.Idle :
-                    CanvasStateController.State.Invisible;
+                    active ? CanvasStateController.State.Active : CanvasStateController.State.On :
+                    CanvasStateController.State.Off;
             }
         }
 

@@ -248,19 +248,18 @@ namespace Braribex.Luceo
                 switch (info.customViewType)
                 {
                     case ViewType.Spherical:
-                        // A spherical view wider than 270 degrees becomes equirectangular,
-                        // anything narrower becomes fisheye. For example x = 360 gives
-                        // EquiRectangle and x = 180 gives Fisheye.
-                        info.projectionFormat = info.customSpanAngle.x > 270 ? ProjectionFormat.EquiRectangle : ProjectionFormat.Fisheye;
+                        // A spherical view wider than 270 degrees becomes a 360 sphere,
+                        // anything narrower a 180 one. For example x = 360 gives Sphere360
+                        // and x = 180 gives Sphere180.
+                        info.projectionFormat = info.customSpanAngle.x > 270 ? ProjectionFormat.Sphere360 : ProjectionFormat.Sphere180;
                         break;
                     default:
-                        info.projectionFormat = ProjectionFormat.Unknown;
+                        info.projectionFormat = ProjectionFormat.Planar;
                         break;
                 }
 
             }
 
-            info.projectionFormat = ProjectionFormat.EquiRectangle;
             
 
 

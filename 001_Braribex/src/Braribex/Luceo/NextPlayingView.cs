@@ -34,7 +34,7 @@ namespace Braribex.Luceo
         /// </summary>
         public void StartCountDown(float duration, Action callback)
         {
-            view.state = CanvasStateController.State.SHOWING;
+            view.state = CanvasStateController.State.On;
 
             if (isActiveAndEnabled)
             {
@@ -46,7 +46,7 @@ namespace Braribex.Luceo
         {
             // Stopping the coroutine also means the callback never runs.
             StopAllCoroutines();
-            view.state = CanvasStateController.State.NONE;
+            view.state = CanvasStateController.State.Off;
             panelFadingControl.forceVisible = false;
             
             countDownStarted = false;
@@ -56,7 +56,7 @@ namespace Braribex.Luceo
         {
             countDownStarted = true;
 
-            view.state = CanvasStateController.State.SHOWING;
+            view.state = CanvasStateController.State.On;
             panelFadingControl.forceVisible = true;
 
             // Counts in one-second steps. A duration of 3 shows 3, 2, 1 and fires after about 3 s.
@@ -71,7 +71,7 @@ namespace Braribex.Luceo
                 yield return new WaitForSeconds(1f);
             }
 
-            view.state = CanvasStateController.State.NONE;
+            view.state = CanvasStateController.State.Off;
             panelFadingControl.forceVisible = false;
 
             if (callback != null)

@@ -146,7 +146,7 @@ namespace Braribex.Luceo
                 && item != null && string.Equals(item.provider, "local", StringComparison.Ordinal);
 
             // Thumbnails are treated as vertically stacked stereo images.
-            thumbnailSprite = StereoSprite.Create(texture, StereoFormat.Vertical, downsampled);
+            thumbnailSprite = StereoSprite.Create(texture, StereoFormat.TopBottom, downsampled);
             if(thumbnailSprite != null)
             {
                 thumbnail.sprite = thumbnailSprite.sprite;

@@ -121,7 +121,7 @@ namespace Braribex.Luceo
                 var toggle = spatializationToggle.GetControl<Toggle>();
                 if (mediaPlayer != null)
                 {
-                    toggle.isOn = mediaPlayer.audioMode == MediaPlayer.AudioMode.Spatial;
+                    toggle.isOn = mediaPlayer.audioMode == MediaPlayer.AudioMode.Spatialized;
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace Braribex.Luceo
             // The spatialization flag and the audio mode are set together. The 1/0 value stored
             // here is what Awake reads back.
             mediaPlayer.enableAudioSpatialization = value;
-            mediaPlayer.audioMode = value ? MediaPlayer.AudioMode.Spatial : MediaPlayer.AudioMode.Standard;
+            mediaPlayer.audioMode = value ? MediaPlayer.AudioMode.Spatialized : MediaPlayer.AudioMode.Normal;
             PlayerPrefs.SetInt(PlayerPrefsKey_SpatializedAudio, value ? 1 : 0);
         }
 
@@ -228,7 +228,7 @@ namespace Braribex.Luceo
             if (mediaPlayer != null)
             {
                 // With no saved preference the default of 1 selects spatial audio.
-                mediaPlayer.audioMode = PlayerPrefs.GetInt(PlayerPrefsKey_SpatializedAudio, 1) > 0 ? MediaPlayer.AudioMode.Spatial : MediaPlayer.AudioMode.Standard;
+                mediaPlayer.audioMode = PlayerPrefs.GetInt(PlayerPrefsKey_SpatializedAudio, 1) > 0 ? MediaPlayer.AudioMode.Spatialized : MediaPlayer.AudioMode.Normal;
                 forceUpdatePassengerMode = false;
                 syncPassengerMode = false;
 
@@ -244,7 +244,7 @@ namespace Braribex.Luceo
                 // when nothing is stored.
                 ViveVideo.onPlayerPrefsCleared += () =>
                 {
-                    mediaPlayer.audioMode = MediaPlayer.AudioMode.Spatial;
+                    mediaPlayer.audioMode = MediaPlayer.AudioMode.Spatialized;
                     app.ignorePosition = false;
                     app.ignorePassengerModeConfirmDialog = false;
                 };

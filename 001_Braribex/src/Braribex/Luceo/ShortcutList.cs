@@ -97,7 +97,7 @@ namespace Braribex.Luceo
             item.uri = mediaItem.uri;
             item.onClick.AddListener(() =>
             {
-                browser.ShowCollection(mediaItem, ViveMenu.Mode.ThreeColumns);
+                browser.ShowCollection(mediaItem, ViveMenu.Mode.Items);
             });
             // The closure captures the owning list, so the remove button deletes and saves only
             // that list.

@@ -87,21 +87,21 @@ namespace Braribex.Luceo
         }
 
         /// <summary>
-        /// Left is shown as mono, and Right is shown as side by side, which matches what the
+        /// Unknown is shown as mono, and LeftRight is shown as side by side, which matches what the
         /// side-by-side toggle writes to the surface.
         /// </summary>
         void OnStereoChanged(StereoFormat stereoFormat)
         {
             switch (stereoFormat)
             {
-                case StereoFormat.Monoscopic:
-                case StereoFormat.Left:
+                case StereoFormat.Mono:
+                case StereoFormat.Unknown:
                     monoToggle.isOn = true;
                     break;
                 case StereoFormat.TopBottom:
                     overUnderToggle.isOn = true;
                     break;
-                case StereoFormat.Right:
+                case StereoFormat.LeftRight:
                     SideBySideToggle.isOn = true;
                     break;
             }
@@ -215,7 +215,7 @@ namespace Braribex.Luceo
                 {
                     if (value)
                     {
-                        surface.stereoFormat = StereoFormat.Monoscopic;
+                        surface.stereoFormat = StereoFormat.Mono;
                     }
                 });
                 overUnderToggle.onValueChanged.AddListener(value =>
@@ -229,7 +229,7 @@ namespace Braribex.Luceo
                 {
                     if (value)
                     {
-                        surface.stereoFormat = StereoFormat.Right;
+                        surface.stereoFormat = StereoFormat.LeftRight;
                     }
                 });
                 curvedDisplayToggle.onValueChanged.AddListener(value =>

@@ -190,26 +190,26 @@ namespace Braribex.Luceo
             // A null or unrecognised stereo_format falls through to MONO.
             if (string.Equals(data.spatial.stereo_format, "top-bottom", StringComparison.OrdinalIgnoreCase))
             {
-                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.TOP_BOTTOM;
+                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.TopBottom;
             }
             else if (string.Equals(data.spatial.stereo_format, "left-right", StringComparison.OrdinalIgnoreCase))
             {
-                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.SIDE_BY_SIDE;
+                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.LeftRight;
             }
             else
             {
-                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.MONO;
+                item.stereoFormat = Braribex.ViveToolkit.StereoFormat.Mono;
             }
 
             // Only "equirectangular" counts as spherical; null or any other projection is treated
             // as planar.
             if (string.Equals(data.spatial.projection, "equirectangular", StringComparison.OrdinalIgnoreCase))
             {
-                item.projectionFormat = Braribex.ViveToolkit.ProjectionFormat.EQUIRECTANGULAR;
+                item.projectionFormat = Braribex.ViveToolkit.ProjectionFormat.Sphere360;
             }
             else
             {
-                item.projectionFormat = Braribex.ViveToolkit.ProjectionFormat.PLANAR;
+                item.projectionFormat = Braribex.ViveToolkit.ProjectionFormat.Planar;
             }
             return item;
         }

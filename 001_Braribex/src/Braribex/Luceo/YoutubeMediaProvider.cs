@@ -286,17 +286,17 @@ namespace Braribex.Luceo
             // mono.
             if (string.Equals(item.contentDetails.dimension, "3d"))
             {
-                ret.stereoFormat = ViveToolkit.StereoFormat.SIDE_BY_SIDE;
+                ret.stereoFormat = ViveToolkit.StereoFormat.LeftRight;
             } else {
-                ret.stereoFormat = ViveToolkit.StereoFormat.MONO;
+                ret.stereoFormat = ViveToolkit.StereoFormat.Mono;
             }
 
             // Only the exact value "360" selects equirectangular. Anything else is normal.
             if (string.Equals(item.contentDetails.projection, "360"))
             {
-                ret.projectionFormat = ViveToolkit.ProjectionFormat.EQUIRECTANGULAR;
+                ret.projectionFormat = ViveToolkit.ProjectionFormat.Sphere360;
             } else {
-                ret.projectionFormat = ViveToolkit.ProjectionFormat.NORMAL;
+                ret.projectionFormat = ViveToolkit.ProjectionFormat.Planar;
             }
 
             return ret;
