@@ -257,7 +257,7 @@ namespace Braribex.Luceo
                             LocalMediaInfo info;
                             if (mediaInfoDictionary.TryGetValue(id, out info) == false)
                             {
-                                info = LocalMediaInfo.Create(id);
+                                info = LocalMediaInfo.FromFile(GetFilePath(id)) ?? LocalMediaInfo.Create(id);
                                 mediaInfoDictionary.Add(id, info);
                             }
 
@@ -310,7 +310,7 @@ namespace Braribex.Luceo
                             LocalMediaInfo info;
                             if (mediaInfoDictionary.TryGetValue(id, out info) == false)
                             {
-                                info = LocalMediaInfo.Create(id);
+                                info = LocalMediaInfo.FromFile(GetFilePath(id)) ?? LocalMediaInfo.Create(id);
                                 mediaInfoDictionary.Add(id, info);
                             }
 
@@ -654,7 +654,7 @@ namespace Braribex.Luceo
                 // Only dirty entries are written. ToFile also clears the flag.
                 if (info.isDirty)
                 {
-                    info.ToFile(GetFilePath(info.md5Hash));
+                    info.ToFile(GetFilePath(pair.Key));
                     info.isDirty = false;
                 }
             }
