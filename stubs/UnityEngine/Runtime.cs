@@ -23,7 +23,7 @@ namespace UnityEngine
         internal static void Reset() { timeAsDouble = 0; deltaTime = 0; frameCount = 0; }
     }
 
-    /// <summary>Keys and axes as a host sets them (SetKey, SetAxis); a key pressed is "down" for the next frame.</summary>
+    /// <summary>Keys, axes and controllers as a host sets them (SetKey, SetAxis, SetJoystickNames); a key pressed is "down" for the next frame.</summary>
     public static class Input
     {
         static readonly string[] namedKeys = { "space", "up", "down", "left", "right", "escape", "return", "enter", "tab", "backspace", "left shift", "right shift", "left ctrl", "right ctrl" };
@@ -31,12 +31,18 @@ namespace UnityEngine
         static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
         static readonly List<(string, bool)> pending = new List<(string, bool)>();
         static readonly Dictionary<string, float> axisValues = new Dictionary<string, float>();
+        static string[] joystickNames = new string[0];
 
         /// <summary>Stand-in only: presses or releases a key, seen from the next frame on.</summary>
         public static void SetKey(string name, bool pressed) { pending.Add((Check(name), pressed)); }
 
         /// <summary>Stand-in only: sets an axis value until it is set again.</summary>
         public static void SetAxis(string axisName, float value) { axisValues[axisName] = value; }
+
+        /// <summary>Stand-in only: the names of the connected controllers (none by default).</summary>
+        public static void SetJoystickNames(params string[] names) { joystickNames = names; }
+
+        public static string[] GetJoystickNames() { return (string[])joystickNames.Clone(); }
 
         static string Check(string name)
         {
@@ -68,7 +74,7 @@ namespace UnityEngine
         }
 
         internal static void EndFrame() { down.Clear(); up.Clear(); }
-        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); pending.Clear(); axisValues.Clear(); }
+        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); pending.Clear(); axisValues.Clear(); joystickNames = new string[0]; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
