@@ -157,6 +157,9 @@ namespace Braribex.Tests
             Assert.Equal(StereoFormat.TopBottom, s.surface.stereoFormat);
             PlaySecond();
             Assert.Equal(ProjectionFormat.Planar, s.surface.projectionFormat);
+            // A video whose stereo format is not known is shown as mono.
+            Assert.True(s.formats.monoToggle.isOn);
+            Assert.False(s.formats.overUnderToggle.isOn);
         }
 
         [Fact]
