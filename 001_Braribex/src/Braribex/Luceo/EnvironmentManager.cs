@@ -351,6 +351,7 @@ namespace Braribex.Luceo
             else
             {
                 Debug.LogError("Failed to load AssetBundle: " + sceneName);
+                SetLoading(false);
             }
 
             loadSceneCoroutine = null;

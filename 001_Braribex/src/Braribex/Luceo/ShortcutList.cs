@@ -110,6 +110,7 @@ namespace Braribex.Luceo
             if (insertPos >= 0)
             {
                 itemList.items.Insert(insertPos, item);
+                item.transform.SetSiblingIndex(insertPos);
             }
             else
             {
