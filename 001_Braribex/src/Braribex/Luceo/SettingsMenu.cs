@@ -280,9 +280,6 @@ namespace Braribex.Luceo
                 versionText.text = Application.version;
             }
 
-            // Read again here, after every Awake, so volumes restored in Awake reach the sliders.
-            UpdatedControls();
-
             // Listeners are attached only after unsupported controls are removed. OnEnable runs
             // before Start, so the first UpdatedControls pass fires no handlers.
             if (dynamicLightingToggle != null)
