@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -30,17 +29,6 @@ namespace Braribex.Tests
             Mp4Header.WriteMinimal(Path.Combine(videos, "a.mp4"), 3, 640, 360);
             Mp4Header.WriteMinimal(Path.Combine(videos, "b.mp4"), 4, 1280, 720);
             AndroidDevice.Device.storagePath = Path.Combine(dataPath, "storage");
-            GvrPermissionsRequester.Instance = new GvrPermissionsRequester();
-            UnityEngine.Analytics.Analytics.events.Clear();
-            EnvironmentManager.environemntRoot = null;
-            ForgetMediaInfo();
-        }
-
-        /// <summary>A new process starts without the per-file settings read before.</summary>
-        protected static void ForgetMediaInfo()
-        {
-            foreach (var name in new[] { "mediaInfoDictionary", "md5Dictionary" })
-                ((IDictionary)typeof(LocalMediaProvider).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         protected void Start(params string[] channels)
@@ -235,11 +223,7 @@ namespace Braribex.Tests
 
         void Restart()
         {
-            string persistent = Application.persistentDataPath;
-            Engine.Quit();
-            Engine.NewWorld();
-            Application.persistentDataPath = persistent;
-            ForgetMediaInfo();
+            RestartProcess();
             Start();
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Braribex.Luceo;
 using Braribex.ViveToolkit.Media;
 using Braribex.ViveToolkit.UI;
@@ -64,41 +63,32 @@ namespace Braribex.Tests
         [Fact]
         public void PassengerDialogTogglesTheAppFlagAndSwapsWithItsTarget()
         {
-            var cleared = typeof(ViveVideo).GetField("onPlayerPrefsCleared", BindingFlags.Static | BindingFlags.NonPublic);
-            var savedHandlers = cleared.GetValue(null);
-            try
-            {
-                PlayerPrefs.SetInt("IgnorePassengerModeConfirmDialog", 1);
-                var app = Make<ViveVideo>("app");
-                Set(app, "mediaPlayer", new GameObject("player").AddComponent<MediaPlayer>());
-                Set(app, "surface", new GameObject("surface").AddComponent<VideoSurface>());
-                app.gameObject.SetActive(true);
+            PlayerPrefs.SetInt("IgnorePassengerModeConfirmDialog", 1);
+            var app = Make<ViveVideo>("app");
+            Set(app, "mediaPlayer", new GameObject("player").AddComponent<MediaPlayer>());
+            Set(app, "surface", new GameObject("surface").AddComponent<VideoSurface>());
+            app.gameObject.SetActive(true);
 
-                var toggle = new GameObject("ignore").AddComponent<Toggle>();
-                var target = Shown("passenger settings", true);
-                var self = Panel("dialog", false);
-                var dialog = self.gameObject.AddComponent<PassengerModeDialog>();
-                Set(dialog, "app", app);
-                Set(dialog, "ignoreConirmDialog", toggle);
-                dialog.targetCanvasStateController = target;
-                self.gameObject.SetActive(true);
-                Assert.True(toggle.isOn);
+            var toggle = new GameObject("ignore").AddComponent<Toggle>();
+            var target = Shown("passenger settings", true);
+            var self = Panel("dialog", false);
+            var dialog = self.gameObject.AddComponent<PassengerModeDialog>();
+            Set(dialog, "app", app);
+            Set(dialog, "ignoreConirmDialog", toggle);
+            dialog.targetCanvasStateController = target;
+            self.gameObject.SetActive(true);
+            Assert.True(toggle.isOn);
 
-                toggle.OnPointerClick(new PointerEventData(null));
-                Assert.False(app.ignorePassengerModeConfirmDialog);
-                Assert.Equal(0, PlayerPrefs.GetInt("IgnorePassengerModeConfirmDialog", 1));
+            toggle.OnPointerClick(new PointerEventData(null));
+            Assert.False(app.ignorePassengerModeConfirmDialog);
+            Assert.Equal(0, PlayerPrefs.GetInt("IgnorePassengerModeConfirmDialog", 1));
 
-                dialog.SetUIStatus(true);
-                Assert.True(self.shown);
-                Assert.False(target.shown);
-                dialog.SetUIStatus(false);
-                Assert.False(self.shown);
-                Assert.True(target.shown);
-            }
-            finally
-            {
-                cleared.SetValue(null, savedHandlers);
-            }
+            dialog.SetUIStatus(true);
+            Assert.True(self.shown);
+            Assert.False(target.shown);
+            dialog.SetUIStatus(false);
+            Assert.False(self.shown);
+            Assert.True(target.shown);
         }
 
         [Fact]

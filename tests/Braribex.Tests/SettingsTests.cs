@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Braribex.Example;
 using Braribex.Luceo;
 using Braribex.ViveToolkit;
@@ -24,14 +23,10 @@ namespace Braribex.Tests
         {
             AndroidDevice.Device.storagePath = Path.Combine(dataPath, "storage");
             Directory.CreateDirectory(AndroidDevice.Device.storagePath);
-            GvrPermissionsRequester.Instance = new GvrPermissionsRequester();
-            EnvironmentManager.environemntRoot = null;
         }
 
         protected void Start()
         {
-            // A new process has no handlers left from earlier scenes on the static event.
-            typeof(ViveVideo).GetField("onPlayerPrefsCleared", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             s = PlayerScene.Build();
             Frames(5);
             Assert.True(Until(() => EnvironmentManager.environemntRoot != null));
@@ -48,9 +43,7 @@ namespace Braribex.Tests
 
         protected void Restart()
         {
-            Engine.Quit();
-            Engine.NewWorld();
-            EnvironmentManager.environemntRoot = null;
+            RestartProcess();
             Start();
         }
 

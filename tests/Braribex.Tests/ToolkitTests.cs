@@ -13,10 +13,6 @@ namespace Braribex.Tests
 {
     public class ToolkitTests : EngineTest
     {
-        // Destroying the world marks the objects dead, so handlers left on static events
-        // (ViveVideo.onPlayerPrefsCleared, Locale.languageChanged) skip them in later tests.
-        public override void Dispose() { Engine.Quit(); base.Dispose(); }
-
         static T Child<T>(string name, Transform parent) where T : Component
         {
             var go = new GameObject(name);
