@@ -18,7 +18,7 @@ namespace Braribex.Example
     /// </summary>
     public static class Program
     {
-        const string Usage = "commands: local | recent | streaming | up | down | left | right | ok | back | format planar|180|360|mono|tb|sbs | curved on|off | hideenv on|off | bgm <0..1> | ui <0..1> | clear | env <n> | favorite | mute | wait <seconds> | quit";
+        const string Usage = "commands: local | recent | streaming | up | down | left | right | ok | back | format planar|180|360|mono|tb|sbs | curved on|off | hideenv on|off | bgm <0..1> | ui <0..1> | clear | env <n> | favorite | shortcut <n> | mute | settings | environments | close | swipe left|right|up|down | pause | resume | wait <seconds> | quit";
 
         static readonly List<string> logLines = new List<string>();
 
@@ -90,7 +90,30 @@ namespace Braribex.Example
                     return true;
                 case "clear": s.clearButton.OnPointerClick(click); return true;
                 case "favorite": s.shortcuts.favoriteToggle.OnPointerClick(click); return true;
+                case "shortcut _":
+                    if (!int.TryParse(c[1], out int k) || k < 1 || k > s.shortcuts.favoriteList.childCount) return false;
+                    var row = s.shortcuts.favoriteList.GetChild(k - 1).GetComponent<ShortcutItem>();
+                    ((Button)PlayerScene.Get(row, "button")).OnPointerClick(click);
+                    return true;
                 case "mute": s.muteButton.OnPointerClick(click); return true;
+                case "settings":
+                    if (OpenPanel(s) != null) return false;
+                    s.settingsPanel.shown = true;
+                    s.analytics.SettingsDialogOpened();
+                    return true;
+                case "environments":
+                    if (OpenPanel(s) != null) return false;
+                    s.environmentsPanel.shown = true;
+                    s.analytics.EnvironmentsDialogOpened();
+                    return true;
+                case "close":
+                    var panel = OpenPanel(s);
+                    if (panel == null) return false;
+                    panel.shown = false;
+                    return true;
+                case "swipe _": return Swipe(s, c[1]);
+                case "pause": Engine.Pause(true); return true;
+                case "resume": Engine.Pause(false); return true;
                 case "format _":
                     var toggle = FormatToggle(s, c[1]);
                     if (toggle == null) return false;
@@ -118,6 +141,32 @@ namespace Braribex.Example
             var data = new AxisEventData(null) { moveDir = direction };
             if (playing) s.playbackControls.OnMove(data); else s.menu.OnMove(data);
             return true;
+        }
+
+        /// <summary>A touchpad swipe: one scroll event a frame for three frames, then a frame with none.</summary>
+        static bool Swipe(PlayerScene s, string direction)
+        {
+            var delta = direction == "left" ? Vector2.left : direction == "right" ? Vector2.right :
+                direction == "up" ? Vector2.up : direction == "down" ? Vector2.down : Vector2.zero;
+            if (delta == Vector2.zero) return false;
+            for (int i = 0; i < 3; i++)
+            {
+                s.menu.OnScroll(new PointerEventData(null) { scrollDelta = delta * 0.2f });
+                Step(0.01f);
+            }
+            Step(0.01f);
+            return true;
+        }
+
+        /// <summary>The settings or environments panel that is shown, or null.</summary>
+        static CanvasStateController OpenPanel(PlayerScene s)
+        {
+            return s.settingsPanel.shown ? s.settingsPanel : s.environmentsPanel.shown ? s.environmentsPanel : null;
+        }
+
+        static string Rows(Transform list)
+        {
+            return string.Join(", ", list.Cast<Transform>().Select(t => t.GetComponent<ShortcutItem>().text));
         }
 
         static Toggle FormatToggle(PlayerScene s, string name)
@@ -183,6 +232,11 @@ namespace Braribex.Example
                 }
             }
             Console.WriteLine("preview: " + s.previewTitle.text + " | " + s.previewDescription.text + " | " + s.previewDuration.text);
+            var panel = OpenPanel(s);
+            if (panel != null)
+                Console.WriteLine("panel: " + panel.name + (panel == s.settingsPanel ? " | version: " + s.versionText.text : ""));
+            Console.WriteLine("favorites: " + Rows(s.shortcuts.favoriteList) + " (favorite " + (s.shortcuts.favoriteToggle.isOn ? "on" : "off") + ")");
+            Console.WriteLine("recent folders: " + Rows(s.shortcuts.recentList));
             var item = s.app.currentMediaItem;
             if (item != null)
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "playing: {0} {1:F1}/{2:F1}s {3}", item.title,

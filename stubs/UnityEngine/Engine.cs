@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (not the engine): the one stand-in-only class. A host or a test
 // runs frames with Frame(deltaTime), sends OnApplicationPause, starts an empty world and quits.
-// It calls the scripts' messages the way the engine does: Awake/OnEnable on activation, Start
-// before the first Update, then Update, Invoke timers, coroutines and LateUpdate each frame, and
-// destruction at the end of the frame with OnDisable/OnDestroy.
+// It calls the scripts' messages the way the engine does: Awake, OnApplicationPause(false) and
+// OnEnable on activation, Start before the first Update, then Update, Invoke timers, coroutines and
+// LateUpdate each frame, and destruction at the end of the frame with OnDisable/OnDestroy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,7 +117,7 @@ namespace UnityEngine
         static void Wake(Behaviour b)
         {
             if (b.destroyed || !b.gameObject.activeInHierarchy) return;
-            if (!b.awoken) { b.awoken = true; Send(b, "Awake"); }
+            if (!b.awoken) { b.awoken = true; Send(b, "Awake"); Send(b, "OnApplicationPause", false); }
             if (b.enabled && !b.enableSent && !b.destroyed && b.gameObject.activeInHierarchy) SendEnable(b, true);
         }
 

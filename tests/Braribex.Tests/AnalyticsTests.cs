@@ -15,6 +15,7 @@ namespace Braribex.Tests
         public void TheTrackerInTheAppSceneRecordsPlaybackPauseAndScreens()
         {
             Start();
+            Single("app_start");
             PlayFirst();
             var item = s.app.currentMediaItem;
             var start = Single("video_start");

@@ -12,7 +12,7 @@ using JavaBiLogger = AndroidDevice.com.braribex.vr.bilog.BiLogger;
 
 namespace Braribex.Tests
 {
-    /// <summary>The Vive trackers joined to the app through AnalyticsTracker, for one played and exited video.</summary>
+    /// <summary>The Vive trackers joined to the app through AnalyticsTracker, for the app's start and one played and exited video.</summary>
     public class BiTrackerTests : EngineTest
     {
         /// <summary>Plays a 10 s 360 top-bottom video for 2 s and goes back to the menu.</summary>
@@ -65,13 +65,14 @@ namespace Braribex.Tests
             }
 
             var records = File.ReadAllLines(Path.Combine(dataPath, "bilog.jsonl")).Select(l => JsonDocument.Parse(l).RootElement).ToArray();
-            Assert.Equal(2, records.Length);
-            Assert.All(records, r => Assert.Equal("video_session", r.GetProperty("category").GetString()));
-            var start = records[0].GetProperty("data");
+            Assert.Equal(3, records.Length);
+            Assert.Equal("app_start", records[0].GetProperty("data").GetProperty("ev").GetString());
+            Assert.All(records.Skip(1), r => Assert.Equal("video_session", r.GetProperty("category").GetString()));
+            var start = records[1].GetProperty("data");
             Assert.Equal(("video_start", "SteamVR", 1, "vimeo", "/videos/42"),
                 (start.GetProperty("ev").GetString(), start.GetProperty("a0").GetString(), start.GetProperty("a1").GetInt32(),
                  start.GetProperty("a2").GetString(), start.GetProperty("a3").GetString()));
-            var end = records[1].GetProperty("data");
+            var end = records[2].GetProperty("data");
             Assert.Equal("video_end", end.GetProperty("ev").GetString());
             Assert.Equal("/videos/42", end.GetProperty("a3").GetString());
             Assert.Equal((int)AnalyticsTracker.VideoFinishType.Exit, end.GetProperty("a4").GetInt32());
@@ -90,11 +91,12 @@ namespace Braribex.Tests
 
             PlayAndExit(new ViveAndroidBiTracker());
 
-            Assert.Equal(2, JavaBiLogger.sent.Count);
-            Assert.All(JavaBiLogger.sent, r => Assert.Equal(("video_session", BiLogger.PACKAGENAME), (r.category, r.appId)));
-            var start = JavaBiLogger.sent[0].fields;
+            Assert.Equal(3, JavaBiLogger.sent.Count);
+            Assert.Equal("app_start", JavaBiLogger.sent[0].fields["ev"]);
+            Assert.All(JavaBiLogger.sent.Skip(1), r => Assert.Equal(("video_session", BiLogger.PACKAGENAME), (r.category, r.appId)));
+            var start = JavaBiLogger.sent[1].fields;
             Assert.Equal(new object[] { "video_start", "WaveVR", 1, "vimeo", "/videos/42" }, new[] { "ev", "a0", "a1", "a2", "a3" }.Select(k => start[k]));
-            var end = JavaBiLogger.sent[1].fields;
+            var end = JavaBiLogger.sent[2].fields;
             Assert.Equal(new object[] { "video_end", "/videos/42", (int)AnalyticsTracker.VideoFinishType.Exit, 2, 10, (int)StereoFormat.TopBottom, (int)ProjectionFormat.Sphere360 },
                 new[] { "ev", "a3", "a4", "a5", "a7", "a8", "a9" }.Select(k => end[k]));
             Assert.Equal(0.2, (double)end["a6"], 2);
