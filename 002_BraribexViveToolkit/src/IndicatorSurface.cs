@@ -165,15 +165,10 @@ namespace Braribex.ViveToolkit
 
 		public void UpdateMesh()
 		{
-			// Reuses the mesh already on the filter and only falls back to meshFilter.mesh when
-			// none is assigned.
-			Mesh mesh = meshFilter.sharedMesh;
-
-			if (mesh == null)
-			{
-				mesh = meshFilter.mesh;
-				mesh.name = "Indicator Surface";
-			}
+			// The filter's own mesh: the first use copies a mesh it shares, with the object this one
+			// was instantiated from or as an asset, and later rebuilds reuse that copy.
+			Mesh mesh = meshFilter.mesh;
+			mesh.name = "Indicator Surface";
 
 			// A zero division component leaves no triangles, and the normalized coordinates below
 			// then divide by zero.

@@ -32,11 +32,12 @@ public class UtilityAndroidProtocal{
         if (string.IsNullOrEmpty(l_funcName)) { return p_default; }
         using (AndroidJavaClass l_unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
-            AndroidJavaObject l_activity = l_unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaClass l_system = new AndroidJavaClass("android.provider.Settings$System");
+            using AndroidJavaObject l_activity = l_unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaClass l_system = new AndroidJavaClass("android.provider.Settings$System");
+            using AndroidJavaObject l_resolver = l_activity.Call<AndroidJavaObject>("getContentResolver");
             // Calls the Settings.System getter that takes a resolver, a key and a default, so a
             // missing key gives back the default.
-            T l_value = l_system.CallStatic<T>( l_funcName, new object[3]{ l_activity.Call<AndroidJavaObject>("getContentResolver"), p_key, p_default }); 
+            T l_value = l_system.CallStatic<T>( l_funcName, new object[3]{ l_resolver, p_key, p_default }); 
             return l_value;
         }
     }

@@ -120,13 +120,28 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         [SerializeField] Mesh m_Mesh;
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
+        bool instanced;
+        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; instanced = false; } }
 
-        /// <summary>The filter's own mesh, made when there is none.</summary>
+        /// <summary>The filter's own copy of its mesh, made on first use (an empty mesh when there is none).</summary>
         public Mesh mesh
         {
-            get { if (m_Mesh == null) m_Mesh = new Mesh(); return m_Mesh; }
-            set { m_Mesh = value; }
+            get
+            {
+                if (!instanced)
+                {
+                    var copy = new Mesh();
+                    if (m_Mesh != null)
+                    {
+                        copy.name = m_Mesh.name + " Instance";
+                        copy.vertices = m_Mesh.vertices; copy.normals = m_Mesh.normals; copy.uv = m_Mesh.uv; copy.triangles = m_Mesh.triangles;
+                    }
+                    m_Mesh = copy;
+                    instanced = true;
+                }
+                return m_Mesh;
+            }
+            set { m_Mesh = value; instanced = true; }
         }
     }
 

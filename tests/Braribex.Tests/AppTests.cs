@@ -88,6 +88,16 @@ namespace Braribex.Tests
             Assert.Equal("b", s.previewTitle.text);
             Assert.Equal(videos, s.previewDescription.text);
             Assert.Equal("00:04", s.previewDuration.text);
+
+            // A thumbnail still loading for an earlier selection never replaces the current one's.
+            var thumbnail = (UnityEngine.UI.Image)PlayerScene.Get(s.preview, "thumbnail");
+            var pictured = new MediaItem("local", "video:9", false, "Nine", Video("a.mp4"), Path.Combine(Application.streamingAssetsPath, "Environments", "thumbnail.png"));
+            s.preview.SetMediaItem(pictured);
+            Assert.True(Until(() => thumbnail.sprite != null));
+            s.preview.SetMediaItem(pictured);
+            s.preview.SetMediaItem(null);
+            for (var end = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < end; Thread.Sleep(5)) Engine.Frame();
+            Assert.Null(thumbnail.sprite);
         }
 
         [Fact]

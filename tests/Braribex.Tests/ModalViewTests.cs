@@ -57,7 +57,19 @@ namespace Braribex.Tests
             Assert.False(closed.shown);
             Assert.True(browser.shown);
             Assert.Null(group.modalView);
-            Assert.Equal(new[] { true, false }, shownEvents);
+
+            // A modal shown under the top one comes back when that closes, and hides the others again.
+            modal.shown = true;
+            otherModal.shown = true;
+            Assert.False(otherModal.shown);
+            modal.shown = false;
+            Assert.True(otherModal.shown);
+            Assert.False(open.shown || browser.shown);
+            Assert.Same(otherModal, group.modalView);
+            otherModal.shown = false;
+            Assert.True(open.shown && browser.shown);
+            Assert.Equal(new[] { true, false, true, false }, shownEvents);
+            Assert.DoesNotContain(log, line => line.StartsWith("Exception"));
         }
 
         [Fact]

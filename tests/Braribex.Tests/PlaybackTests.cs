@@ -138,6 +138,17 @@ namespace Braribex.Tests
             Assert.Same(MediaPlayer.DefaultBackground, renderer.material.mainTexture);
             Assert.Same(MediaPlayer.DefaultBackground, image.texture);
             Assert.Equal(MediaPlayer.DefaultAspectRatio, fitter.aspectRatio);
+
+            // The implementation alone, with no one listening for subtitle lines, gets ready and stops.
+            var alone = new EmtMediaPlayer();
+            alone.OnAwake(new GameObject("alone").AddComponent<MediaPlayerCtrl>());
+            bool stopped = false;
+            alone.stopCompleted += () => stopped = true;
+            alone.Init(path, "clip");
+            for (int i = 0; i < 3; i++) { Engine.Frame(); alone.OnUpdate(); }
+            Assert.True(alone.isReady);
+            alone.Stop();
+            Assert.True(stopped);
         }
 
         [Fact]

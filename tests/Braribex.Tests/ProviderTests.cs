@@ -67,6 +67,17 @@ namespace Braribex.Tests
             Assert.Equal(beach.uri, one[0].uri);
             Assert.Equal("Item not found", Ask("local:video:123456789012").error);
             Assert.Equal("Unknown provider: nowhere", Ask("nowhere:/").error);
+
+            // Settings saved for a media store video come back, with their id, when it is listed after a restart.
+            var info = (LocalMediaInfo)beach.privateData;
+            info.projectionFormat = Braribex.ViveToolkit.ProjectionFormat.Sphere180;
+            info.SetDirty();
+            LocalMediaProvider.SaveAll();
+            RestartProcess();
+            AddLocalProvider();
+            var again = Ask(LocalMediaProvider.Root.uri).items.Single(i => i.title == "Beach");
+            Assert.Equal(Braribex.ViveToolkit.ProjectionFormat.Sphere180, again.projectionFormat);
+            Assert.Equal(info.md5Hash, ((LocalMediaInfo)again.privateData).md5Hash);
         }
 
         [Fact]

@@ -80,8 +80,10 @@ namespace Braribex.Tests
             Assert.Equal(uiDb, Db(s.mixer, "UIVolume"), 3);
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("BgmVolume"));
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("UIVolume"));
+            s.audioMixerController.videoVolume = 0.4f;
 
             Restart();
+            Assert.Equal(0.4f, s.mediaPlayer.GetVolume(), 3);
             Assert.Equal(bgmDb, Db(s.mixer, "BgmVolume"), 3);
             Assert.Equal(uiDb, Db(s.mixer, "UIVolume"), 3);
             Assert.Equal(0.5f, s.bgmSlider.value, 3);
@@ -99,6 +101,11 @@ namespace Braribex.Tests
             Assert.Null(s.settingsPanel.transform.Find("Dynamic Lighting"));
             Assert.Null(s.settingsPanel.transform.Find("Spatialization"));
             Assert.NotNull(s.settingsPanel.transform.Find("BGM"));
+            // The passenger mode toggles are removed with a player in the scene; forcing or syncing the mode skips them.
+            s.settings.ForceUpdatePassengerMode(true);
+            s.settings.SyncPassengerMode(true);
+            s.formats.SyncPassengerMode(true);
+            Assert.False(s.app.ignorePosition);
         }
 
         [Fact]
@@ -137,6 +144,11 @@ namespace Braribex.Tests
             Assert.False(Directory.Exists(infoFolder));
             Assert.False(s.surface.planeIsCurved || s.app.hideEnvironmentWhilePlaying);
             Assert.False(s.app.ignorePassengerModeConfirmDialog || s.passengerConfirmToggle.isOn);
+
+            // The scene is destroyed: no handler of its components stays on the static event.
+            Engine.Quit();
+            var cleared = (Delegate)typeof(ViveVideo).GetField("onPlayerPrefsCleared", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.DoesNotContain(cleared.GetInvocationList(), handler => handler.Target is UnityEngine.Object);
         }
     }
 

@@ -122,6 +122,28 @@ namespace Braribex.Tests
             var playlist = Assert.Single(Ask("youtube:/playlist/staffpicks").items);
             Assert.Equal("staffpicks", playlist.title);
             Assert.Equal("Pick", Assert.Single(Ask("youtube:" + playlist.contentUrl).items).title);
+
+            Assert.Equal("Ocean", ocean.id);
+            Assert.Equal("Playlist not found: /playlist/Gone", Ask("youtube:/playlist/Gone").error);
+            Assert.Equal("Video not found: Gone", Ask("youtube:/video/Gone").error);
+
+            // The watch page fails, then offers no MP4 stream with AAC audio: both are reported.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var watch = new HttpListener())
+            {
+                watch.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                watch.Start();
+                Environment.SetEnvironmentVariable("UNITY_HOST_MAP", server.HostMap.Replace("www.youtube.com=127.0.0.1:" + server.Port, "www.youtube.com=127.0.0.1:" + port));
+                foreach (int status in new[] { 404, 200 })
+                {
+                    watch.GetContextAsync().ContinueWith(t => { t.Result.Response.StatusCode = status; t.Result.Response.Close(); });
+                    string error = Ask("youtube:/video/Ocean").error;
+                    Assert.Contains(status == 404 ? "404" : "No playable stream found", error);
+                }
+            }
         }
 
         [Fact]

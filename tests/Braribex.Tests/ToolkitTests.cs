@@ -47,6 +47,14 @@ namespace Braribex.Tests
             surface.reverseNormal = true;
             surface.Apply();
             AssertFacing(mesh, 1);
+
+            // A copy builds its own mesh, so destroying it leaves the original's.
+            var copy = UnityEngine.Object.Instantiate(surface);
+            Assert.NotSame(mesh, copy.GetComponent<MeshFilter>().sharedMesh);
+            UnityEngine.Object.Destroy(copy.gameObject);
+            Frames(1);
+            Assert.False(mesh == null);
+            Assert.Same(mesh, surface.GetComponent<MeshFilter>().sharedMesh);
         }
 
         static void AssertFacing(Mesh mesh, float side)

@@ -137,7 +137,7 @@ namespace Braribex.ViveToolkit.Media
 
                         // Reset the shown line after reloading so no text from earlier media
                         // remains.
-                        subtitleUIChanged.Invoke(string.Empty);
+                        subtitleUIChanged?.Invoke(string.Empty);
                     }
                     break;
                 case MediaPlayerCtrl.MEDIAPLAYER_STATE.PLAYING:
@@ -148,7 +148,7 @@ namespace Braribex.ViveToolkit.Media
                         SubtitleBlock block = _subtitleManager.subtitleParser.GetForTime(time);
                         if (block != null)
                         {
-                            subtitleUIChanged.Invoke(block.Text);
+                            subtitleUIChanged?.Invoke(block.Text);
                         }
                     }
 
@@ -274,7 +274,7 @@ namespace Braribex.ViveToolkit.Media
             SubtitleParser subtitleParser = _subtitleManager.Select(trackIndex, select: true);
             if (subtitleParser == null)
             {
-                subtitleUIChanged.Invoke(string.Empty);
+                subtitleUIChanged?.Invoke(string.Empty);
             }
         }
 
@@ -328,7 +328,7 @@ namespace Braribex.ViveToolkit.Media
             isControlReady = false;
             isPlaying = false;
             _subtitleManager.Clear();
-            subtitleUIChanged.Invoke(string.Empty);
+            subtitleUIChanged?.Invoke(string.Empty);
             if(stopCompleted!=null)
             {
                 stopCompleted.Invoke();

@@ -340,6 +340,7 @@ namespace Braribex.ViveToolkit.Media
 
         public void OnDestroy()
         {
+            impl.OnDestroy();
         }
 
         public bool Init(string url, string name = null)

@@ -164,6 +164,11 @@ namespace Braribex.ViveToolkit.Media
             }
         }
 
+        public void OnDestroy()
+        {
+            Locale.languageChanged -= OnLanguageChanged;
+        }
+
         #endregion
     }
 }

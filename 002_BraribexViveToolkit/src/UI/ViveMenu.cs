@@ -57,7 +57,8 @@ namespace Braribex.ViveToolkit.UI
         int selectionChangedFrame;
         bool _isLoading;
 
-        readonly SubmitOnClick submitOnClick;
+        [SerializeField]
+        SubmitOnClick submitOnClick;
 
         public Mode mode
         {

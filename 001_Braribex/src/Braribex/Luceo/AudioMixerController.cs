@@ -75,7 +75,11 @@ namespace Braribex.Luceo
             }
             set
             {
-                videoPlayer.SetVolume(value);
+                PlayerPrefs.SetFloat(VideoVolume, value);
+                if (videoPlayer != null)
+                {
+                    videoPlayer.SetVolume(value);
+                }
             }
         }
 
@@ -117,8 +121,6 @@ namespace Braribex.Luceo
             // of 1 is used when no value is stored.
             bgmVolume = PlayerPrefs.GetFloat(BgmVolume, 1.0f);
             uiVolume = PlayerPrefs.GetFloat(UIVolume, 1.0f);
-            // Runs before the null check below, so a missing video player throws here instead of
-            // reaching the warning.
             videoVolume = PlayerPrefs.GetFloat(VideoVolume, 1.0f);
 
             ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
@@ -138,6 +140,11 @@ namespace Braribex.Luceo
         {
             // Fades to the not-playing snapshot at launch over the longer startup time.
             videoNotPlayingSnapshot.TransitionTo(startupTransitionTime);
+        }
+
+        void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
         }
     }
 }

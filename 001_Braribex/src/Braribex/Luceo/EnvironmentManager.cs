@@ -126,9 +126,11 @@ namespace Braribex.Luceo
             if (Application.streamingAssetsPath.Contains("://"))
             {
                 // Android:  URL
-                UnityWebRequest www = UnityWebRequest.Get(Path.Combine(path, "env.json"));
-                yield return www.SendWebRequest();
-                envJson = www.downloadHandler.text;
+                using (UnityWebRequest www = UnityWebRequest.Get(Path.Combine(path, "env.json")))
+                {
+                    yield return www.SendWebRequest();
+                    envJson = www.downloadHandler.text;
+                }
             }
             else
             {

@@ -43,7 +43,7 @@ namespace Braribex.Luceo
         public int revision;
         
         [XmlElement("id")]
-        public readonly string md5Hash = string.Empty;
+        public string md5Hash = string.Empty;
 
         public string title = string.Empty;
 

@@ -257,7 +257,7 @@ namespace Braribex.Luceo
                             LocalMediaInfo info;
                             if (mediaInfoDictionary.TryGetValue(id, out info) == false)
                             {
-                                info = LocalMediaInfo.Create(id);
+                                info = LocalMediaInfo.FromFile(GetFilePath(id)) ?? LocalMediaInfo.Create(id);
                                 mediaInfoDictionary.Add(id, info);
                             }
 
@@ -310,7 +310,7 @@ namespace Braribex.Luceo
                             LocalMediaInfo info;
                             if (mediaInfoDictionary.TryGetValue(id, out info) == false)
                             {
-                                info = LocalMediaInfo.Create(id);
+                                info = LocalMediaInfo.FromFile(GetFilePath(id)) ?? LocalMediaInfo.Create(id);
                                 mediaInfoDictionary.Add(id, info);
                             }
 

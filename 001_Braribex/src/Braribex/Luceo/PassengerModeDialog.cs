@@ -81,9 +81,12 @@ namespace Braribex.Luceo
 
             // This is a static event, so clearing prefs resets the flag even while this dialog is
             // inactive.
-            ViveVideo.onPlayerPrefsCleared += () => {
-                app.ignorePassengerModeConfirmDialog = false;
-            };
+            ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
+        }
+
+        private void OnPlayerPrefsCleared()
+        {
+            app.ignorePassengerModeConfirmDialog = false;
         }
 
         private void Start()
@@ -93,6 +96,11 @@ namespace Braribex.Luceo
         private void OnEnable()
         {
             UpdatedControls();
+        }
+
+        private void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
         }
 
         #endregion

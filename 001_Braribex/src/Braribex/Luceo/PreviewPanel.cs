@@ -48,6 +48,13 @@ namespace Braribex.Luceo
         public void SetMediaItem(MediaItem item)
         {
             this.item = item;
+            // A load still pending for the previous item is aborted, so its late callback cannot
+            // overwrite this item's thumbnail.
+            if (getTexId > 0)
+            {
+                TextureLoader.Abort(getTexId);
+                getTexId = -1;
+            }
             if (item != null)
             {
                 // show title
@@ -89,8 +96,6 @@ namespace Braribex.Luceo
                     MediaItem.Path thumbnailPath = item.GetThumbnailPath(720);
                     if (thumbnailPath != null)
                     {
-                        // Only the latest request id is kept, so an earlier pending load may still
-                        // call back and overwrite the sprite.
                         getTexId = TextureLoader.Get(thumbnailPath.url, OnThumbnailLoaded);
                     }
                 }
@@ -136,8 +141,7 @@ namespace Braribex.Luceo
         }
 
         /// <summary>
-        /// Reads the current item at callback time, which may differ from the item the request was
-        /// made for.
+        /// Reads the current item at callback time, the item the request was made for.
         /// </summary>
         private void OnThumbnailLoaded(Texture2D texture)
         {

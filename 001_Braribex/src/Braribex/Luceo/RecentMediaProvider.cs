@@ -138,10 +138,7 @@ namespace Braribex.Luceo
             string[] stringArray = PlayerPrefsEx.GetStringArray(PlayerPrefsKey_RecentVideos);
             // Clears only the in-memory list when prefs are cleared. A later Save writes it back
             // empty.
-            ViveVideo.onPlayerPrefsCleared += delegate
-            {
-                items.Clear();
-            };
+            ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
             if (stringArray != null && stringArray.Length > 0)
             {
                 queriesExpected = stringArray.Length;
@@ -166,6 +163,11 @@ namespace Braribex.Luceo
                 Debug.Log("No recent items available", this);
                 initialized = true;
             }
+        }
+
+        private void OnPlayerPrefsCleared()
+        {
+            items.Clear();
         }
 
         private void OnQuerySuccess(int index, MediaItem[] items)
@@ -221,6 +223,11 @@ namespace Braribex.Luceo
         private void OnApplicationQuit()
         {
             Save();
+        }
+
+        private void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
         }
     }
 }

@@ -136,9 +136,12 @@ namespace Braribex.Luceo
         /// </summary>
         public void ForceUpdatePassengerMode(bool passengerMode)
         {
-            forceUpdatePassengerMode = true;
-            var toggle = passengerModeToggle.GetControl<Toggle>();
-            toggle.isOn = passengerMode;
+            if (passengerModeToggle != null)
+            {
+                forceUpdatePassengerMode = true;
+                var toggle = passengerModeToggle.GetControl<Toggle>();
+                toggle.isOn = passengerMode;
+            }
         }
 
         /// <summary>
@@ -147,9 +150,12 @@ namespace Braribex.Luceo
         /// </summary>
         public void SyncPassengerMode(bool passengerMode)
         {
-            syncPassengerMode = true;
-            var toggle = passengerModeToggle.GetControl<Toggle>();
-            toggle.isOn = passengerMode;
+            if (passengerModeToggle != null)
+            {
+                syncPassengerMode = true;
+                var toggle = passengerModeToggle.GetControl<Toggle>();
+                toggle.isOn = passengerMode;
+            }
         }
 
         private void OnDynamicLightingToggleValueChanged(bool value)
@@ -223,6 +229,13 @@ namespace Braribex.Luceo
             }
         }
 
+        private void OnPlayerPrefsCleared()
+        {
+            mediaPlayer.audioMode = MediaPlayer.AudioMode.Spatialized;
+            app.ignorePosition = false;
+            app.ignorePassengerModeConfirmDialog = false;
+        }
+
         private void Awake()
         {
             if (mediaPlayer != null)
@@ -242,12 +255,7 @@ namespace Braribex.Luceo
 
                 // After saved data is cleared, these are reset to the same defaults Awake uses
                 // when nothing is stored.
-                ViveVideo.onPlayerPrefsCleared += () =>
-                {
-                    mediaPlayer.audioMode = MediaPlayer.AudioMode.Spatialized;
-                    app.ignorePosition = false;
-                    app.ignorePassengerModeConfirmDialog = false;
-                };
+                ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
             }
         }
 
@@ -325,6 +333,11 @@ namespace Braribex.Luceo
         private void OnEnable()
         {
             UpdatedControls();
+        }
+
+        private void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
         }
     }
 }

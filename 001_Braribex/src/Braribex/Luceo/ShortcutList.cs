@@ -328,5 +328,10 @@ namespace Braribex.Luceo
             LoadList(recentDirs);
             ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
         }
+
+        private void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
+        }
     }
 }

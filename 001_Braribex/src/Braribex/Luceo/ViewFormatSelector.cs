@@ -44,9 +44,12 @@ namespace Braribex.Luceo
         /// </summary>
         public void ForceUpdatePassengerMode(bool passengerMode)
         {
-            forceUpdatePassengerMode = true;
-            var toggle = ignorePositionToggle.GetControl<Toggle>();
-            toggle.isOn = passengerMode;
+            if (ignorePositionToggle != null)
+            {
+                forceUpdatePassengerMode = true;
+                var toggle = ignorePositionToggle.GetControl<Toggle>();
+                toggle.isOn = passengerMode;
+            }
         }
 
         /// <summary>
@@ -55,9 +58,12 @@ namespace Braribex.Luceo
         /// </summary>
         public void SyncPassengerMode(bool passengerMode)
         {
-            syncPassengerMode = true;
-            var toggle = ignorePositionToggle.GetControl<Toggle>();
-            toggle.isOn = passengerMode;
+            if (ignorePositionToggle != null)
+            {
+                syncPassengerMode = true;
+                var toggle = ignorePositionToggle.GetControl<Toggle>();
+                toggle.isOn = passengerMode;
+            }
         }
 
         /// <summary>
@@ -156,6 +162,18 @@ namespace Braribex.Luceo
             settingsMenu.SyncPassengerMode(value);
         }
 
+        /// <summary>
+        /// Resets the in-memory values only; the toggles show the new values the next time
+        /// OnEnable runs.
+        /// </summary>
+        void OnPlayerPrefsCleared()
+        {
+            surface.planeIsCurved = false;
+            app.hideEnvironmentWhilePlaying = false;
+            app.ignorePosition = false;
+            app.ignorePassengerModeConfirmDialog = false;
+        }
+
         void Awake()
         {
             if (surface != null)
@@ -166,15 +184,7 @@ namespace Braribex.Luceo
                 app.hideEnvironmentWhilePlaying = PlayerPrefs.GetInt(PlayerPrefsKey_HideEnvironment, 0) > 0;
                 
                 //Set environment show flag back to default
-                ViveVideo.onPlayerPrefsCleared += () => 
-                {
-                    // Resets the in-memory values only; the toggles show the new values the next
-                    // time OnEnable runs.
-                    surface.planeIsCurved = false;
-                    app.hideEnvironmentWhilePlaying = false;
-                    app.ignorePosition = false;
-                    app.ignorePassengerModeConfirmDialog = false;
-                };
+                ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
                 forceUpdatePassengerMode = false;
                 syncPassengerMode = false;
                 if (ignorePositionToggle != null)
@@ -283,6 +293,11 @@ namespace Braribex.Luceo
                 surface.stereoFormatChanged -= OnStereoChanged;
                 app.currentMediaItemChanged -= OnCurrentMediaItemChanged;
             }
+        }
+
+        void OnDestroy()
+        {
+            ViveVideo.onPlayerPrefsCleared -= OnPlayerPrefsCleared;
         }
     }
 }

@@ -76,14 +76,24 @@ namespace Braribex.Luceo
             }
             else
             {
-                // Restoring and clearing the list only happens when otherViews is set.
+                // Restoring and clearing the list only happens when otherViews is set. The list
+                // is emptied first: a restored modal re-enters here and records what it hides.
                 if (otherViews != null)
                 {
-                    foreach (var item in hiddenViews)
+                    var restoredViews = hiddenViews.ToArray();
+                    hiddenViews.Clear();
+                    foreach (var item in restoredViews)
                     {
                         item.shown = true;
                     }
-                    hiddenViews.Clear();
+
+                    // A restored modal is the modal now; one more pass hides the views restored
+                    // after it.
+                    if (this.modalView != null && this.modalView.shown)
+                    {
+                        UpdateViews();
+                        return;
+                    }
 
                     if (embeddedMediaBrowser != null && embeddedMediaBrowserToggle.isOn)
                     {

@@ -68,7 +68,7 @@ namespace Braribex.Luceo
                         queryUrl += ContentRatingFilter;
                     }
 
-                    var www = UnityWebRequest.Get(queryUrl);
+                    using var www = UnityWebRequest.Get(queryUrl);
                     www.SetRequestHeader("Authorization", "bearer " + AuthorizationToken);
 
                     yield return www.SendWebRequest();
@@ -98,7 +98,7 @@ namespace Braribex.Luceo
                     // A path without "/videos" yields one item whose last argument is the channel
                     // uri plus "/videos", a query the listing branch above accepts.
                     MediaItem[] items = new MediaItem[1];
-                    var www = UnityWebRequest.Get(BaseUrl + query + ChannelFields);
+                    using var www = UnityWebRequest.Get(BaseUrl + query + ChannelFields);
                     www.SetRequestHeader("Authorization", "bearer " + AuthorizationToken);
 
                     yield return www.SendWebRequest();
@@ -118,7 +118,7 @@ namespace Braribex.Luceo
             }
             else if (query.StartsWith("/videos/"))
             {
-                var www = UnityWebRequest.Get(BaseUrl + query + VideoFields);
+                using var www = UnityWebRequest.Get(BaseUrl + query + VideoFields);
                 www.SetRequestHeader("Authorization", "bearer " + AuthorizationToken);
 
                 yield return www.SendWebRequest();

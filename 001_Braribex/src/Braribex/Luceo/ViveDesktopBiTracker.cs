@@ -82,9 +82,9 @@ public class ViveDesktopBiTracker : IBiTracker
 
     public void OnDestroy()
     {
-        // The handler is shut down before any pending records are flushed.
-        _biHandler.DeInit();
+        // Pending records are flushed before the handler is shut down.
         _biHandler.FlushAll();
+        _biHandler.DeInit();
     }
 
     public void SetEnabled(bool inEnabled)

@@ -93,8 +93,8 @@ namespace Braribex.Luceo
 
                     List<string> videoIds = new List<string>();
 
-                    // If this request fails, no error is sent here. videoIds stays empty and the
-                    // details request still runs.
+                    // If this request fails, its error is sent and the details request does not
+                    // run.
                     if (playlistItemsRequest.isDone && string.IsNullOrEmpty(playlistItemsRequest.error))
                     {
                         VideoInfo vidInfo = JsonUtility.FromJson<VideoInfo>(playlistItemsRequest.downloadHandler.text);
@@ -111,6 +111,12 @@ namespace Braribex.Luceo
                         }
                         
                         
+                    }
+                    else
+                    {
+                        Debug.LogError(playlistItemsRequest.error + ": " + finalQuery);
+                        sendError(playlistItemsRequest.error);
+                        yield break;
                     }
 
                     // IDs are appended with a comma after each one, so IDs a and b give
@@ -188,9 +194,14 @@ namespace Braribex.Luceo
 
                     if (channelInfoRequest.isDone && string.IsNullOrEmpty(channelInfoRequest.error))
                     {
-                        // Only the first returned playlist is read. An empty items list throws
-                        // here.
+                        // Only the first returned playlist is read. An empty items list means
+                        // the playlist does not exist.
                         PlaylistInfo playlistInfo = JsonUtility.FromJson<PlaylistInfo>(channelInfoRequest.downloadHandler.text);
+                        if (playlistInfo.items.Count == 0)
+                        {
+                            sendError("Playlist not found: " + query);
+                            yield break;
+                        }
                         items[0] = new MediaItem(Id, query, true, playlistInfo.items[0].snippet.title, query + "/videos", (string)null);
                         sendResult(items);
                     }
@@ -218,7 +229,13 @@ namespace Braribex.Luceo
                 if (videoInfoRequest.isDone && string.IsNullOrEmpty(videoInfoRequest.error))
                 {
                     VideoInfo vidInfo = JsonUtility.FromJson<VideoInfo>(videoInfoRequest.downloadHandler.text);
-                    // Only the first item is read, since the query names a single ID.
+                    // Only the first item is read, since the query names a single ID; none
+                    // means the video does not exist.
+                    if (vidInfo.items.Count == 0)
+                    {
+                        sendError("Video not found: " + vidId);
+                        yield break;
+                    }
                     item = GetVideoInfo(vidInfo.items[0], false);
                 }
                 else
@@ -235,9 +252,21 @@ namespace Braribex.Luceo
                 WWW www = new WWW(url);
 
                 yield return www;
+
+                if (!string.IsNullOrEmpty(www.error))
+                {
+                    Debug.LogError(www.error + ": " + url);
+                    sendError(www.error);
+                    yield break;
+                }
                 
                 // The links go after the details, highest resolution first.
                 List<MediaItem.Path> urls = FindYoutubeURLs(url, www.text);
+                if (urls == null)
+                {
+                    sendError("No playable stream found: " + url);
+                    yield break;
+                }
 
                 foreach (var path in urls)
                 {
@@ -275,7 +304,7 @@ namespace Braribex.Luceo
             AddThumb(thumbnailPaths, snippet.thumbnails.standard.ToMediaItemPath());
             AddThumb(thumbnailPaths, snippet.thumbnails.maxres.ToMediaItemPath());
 
-            MediaItem ret = new MediaItem(Id, snippet.resourceId.videoId, false, snippet.title, contentPaths, thumbnailPaths);
+            MediaItem ret = new MediaItem(Id, item.id, false, snippet.title, contentPaths, thumbnailPaths);
 
             ret.isReference = isReference;
 
