@@ -50,11 +50,7 @@ namespace Braribex.Luceo
             this.item = item;
             // A load still pending for the previous item is aborted, so its late callback cannot
             // overwrite this item's thumbnail.
-            if (getTexId > 0)
-            {
-                TextureLoader.Abort(getTexId);
-                getTexId = -1;
-            }
+            AbortThumbnailLoad();
             if (item != null)
             {
                 // show title
@@ -185,7 +181,7 @@ namespace Braribex.Luceo
             SetMediaItem(null);
         }
 
-        void OnDestroy()
+        private void AbortThumbnailLoad()
         {
             // Ids of zero or below are treated as no pending request.
             if(getTexId > 0)
@@ -193,6 +189,11 @@ namespace Braribex.Luceo
                 TextureLoader.Abort(getTexId);
                 getTexId = -1;
             }
+        }
+
+        void OnDestroy()
+        {
+            AbortThumbnailLoad();
         }
     }
 }
