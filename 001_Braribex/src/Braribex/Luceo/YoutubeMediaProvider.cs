@@ -84,7 +84,7 @@ namespace Braribex.Luceo
                     finalQuery += "&key=" + AuthorizationToken;
 
                     //get the videos in the playlist
-                    UnityWebRequest playlistItemsRequest = UnityWebRequest.Get(finalQuery);
+                    using UnityWebRequest playlistItemsRequest = UnityWebRequest.Get(finalQuery);
                     
                     // Two requests are needed. The list endpoint supplies only IDs: playlist items
                     // hold them in snippet.resourceId.videoId and the chart holds them in item.id.
@@ -130,7 +130,7 @@ namespace Braribex.Luceo
                     finalQuery += "&key=" + AuthorizationToken;
                     
                     //get info about the videos in the playlist
-                    UnityWebRequest videosRequest = UnityWebRequest.Get(finalQuery);
+                    using UnityWebRequest videosRequest = UnityWebRequest.Get(finalQuery);
                     
                     yield return videosRequest.SendWebRequest();
                     
@@ -188,7 +188,7 @@ namespace Braribex.Luceo
                     
                     finalQuery += "&key=" + AuthorizationToken;
 
-                    UnityWebRequest channelInfoRequest = UnityWebRequest.Get(finalQuery);
+                    using UnityWebRequest channelInfoRequest = UnityWebRequest.Get(finalQuery);
 
                     yield return channelInfoRequest.SendWebRequest();
 
@@ -221,7 +221,7 @@ namespace Braribex.Luceo
                 finalQuery += VideoQueryParams;
                 finalQuery += vidId;
                 finalQuery += "&key=" + AuthorizationToken;
-                UnityWebRequest videoInfoRequest = UnityWebRequest.Get(finalQuery);
+                using UnityWebRequest videoInfoRequest = UnityWebRequest.Get(finalQuery);
 
                 yield return videoInfoRequest.SendWebRequest();
 
@@ -249,7 +249,7 @@ namespace Braribex.Luceo
                 // out of the page source, not from the Data API.
                 string url = "https://www.youtube.com/watch?v=" + vidId;
 
-                WWW www = new WWW(url);
+                using WWW www = new WWW(url);
 
                 yield return www;
 
