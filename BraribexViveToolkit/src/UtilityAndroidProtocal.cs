@@ -37,8 +37,7 @@ public class UtilityAndroidProtocal{
             using AndroidJavaObject l_resolver = l_activity.Call<AndroidJavaObject>("getContentResolver");
             // Calls the Settings.System getter that takes a resolver, a key and a default, so a
             // missing key gives back the default.
-            T l_value = l_system.CallStatic<T>( l_funcName, new object[3]{ l_resolver, p_key, p_default }); 
-            return l_value;
+            return l_system.CallStatic<T>( l_funcName, new object[3]{ l_resolver, p_key, p_default });
         }
     }
 }

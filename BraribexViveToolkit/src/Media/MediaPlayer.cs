@@ -104,8 +104,7 @@ namespace Braribex.ViveToolkit.Media
         {
             get
             {
-                RenderMode mode = RenderMode.UnityUIObject;
-                return mode;
+                return RenderMode.UnityUIObject;
             }
         }
 
@@ -459,10 +458,10 @@ namespace Braribex.ViveToolkit.Media
                         // An AspectRatioFitter on the image, when present, receives the video
                         // aspect so the image keeps the video's proportions, for example 1920x1080
                         // giving 1.777.
-                        AspectRatioFitter similarAspectRatioFitter = targetImage.GetComponent<AspectRatioFitter>();
-                        if (similarAspectRatioFitter != null)
+                        AspectRatioFitter aspectRatioFitter = targetImage.GetComponent<AspectRatioFitter>();
+                        if (aspectRatioFitter != null)
                         {
-                            similarAspectRatioFitter.aspectRatio = aspectRatio;
+                            aspectRatioFitter.aspectRatio = aspectRatio;
                         }
                     }
                     break;

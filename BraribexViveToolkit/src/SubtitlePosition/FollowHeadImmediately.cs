@@ -23,7 +23,7 @@ namespace Braribex.ViveToolkit.SubtitlePosition {
             Vector3 l_forward = _camera.transform.forward;
             // Copies the camera rotation each frame, so the panel stays square to the view even
             // when the head rolls.
-            _subtitleObject.transform.eulerAngles = new Vector3(_camera.transform.eulerAngles.x, _camera.transform.eulerAngles.y, _camera.transform.eulerAngles.z);
+            _subtitleObject.transform.eulerAngles = _camera.transform.eulerAngles;
             // Target is radius units ahead of the camera and yOffset units down along the panel's
             // own up axis, which is now the camera's up.
             Vector3 l_target = l_forward * radius + l_location + _subtitleObject.transform.up * yOffset * -1;

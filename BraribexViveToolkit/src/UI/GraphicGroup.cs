@@ -22,7 +22,7 @@ namespace Braribex.ViveToolkit.UI
                 // Always reports transparent black, whatever was set. Anything reading colour
                 // through this property sees alpha 0, even though the setter stores the value on
                 // the base Graphic.
-                return new Color(0, 0, 0, 0);
+                return Color.clear;
             }
             set
             {

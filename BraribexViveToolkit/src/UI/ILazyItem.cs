@@ -14,7 +14,7 @@ namespace Braribex.ViveToolkit.UI
     bool active { get; set; }
     bool visible { get; set; }
 
-    void Init(int index, object obj);
+    void Init(int index, object data);
     void SetAsFirstSibling();
     void SetAsLastSibling();
     void SetClickCallback(Action callback);
