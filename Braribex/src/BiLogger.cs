@@ -21,9 +21,9 @@ public class BiLogger
     private static AndroidJavaObject mThis;
     private static bool mHasAccountLogin;
 
-    private BiLogger(AndroidJavaObject obj)
+    private BiLogger(AndroidJavaObject javaLog)
     {
-        BiLogger.mThis = obj;
+        BiLogger.mThis = javaLog;
     }
 
     public static AndroidJavaClass UnityPlayer
@@ -55,7 +55,7 @@ public class BiLogger
                 }
                 catch (System.Exception ex)
                 {
-                    UnityEngine.Debug.LogWarning(("Failed to create BiLogger! Disable BI Data."));
+                    UnityEngine.Debug.LogWarning("Failed to create BiLogger! Disable BI Data.");
                     UnityEngine.Debug.LogWarning(ex);
                     BiLogger.mLoggerJava = null;
                     BiLogger.bNoLib = true;
@@ -74,7 +74,7 @@ public class BiLogger
         BiLogger.mBuildType = BiLogger.RELEASE;
         BiLogger.mVersionCode = 1;
         BiLogger.mHasAccountLogin = false;
-        UnityEngine.Debug.Log(("[BI] init, BuildType=" + BiLogger.mBuildType + ", Version Code=" + BiLogger.mVersionCode + ", PACKAGENAME=" + BiLogger.PACKAGENAME + ", Account Login=" + BiLogger.mHasAccountLogin));
+        UnityEngine.Debug.Log("[BI] init, BuildType=" + BiLogger.mBuildType + ", Version Code=" + BiLogger.mVersionCode + ", PACKAGENAME=" + BiLogger.PACKAGENAME + ", Account Login=" + BiLogger.mHasAccountLogin);
         // Must run on Android with the Unity player present, since it passes the current activity
         // to the Java side.
         BiLogger.LoggerJava.CallStatic(nameof(init), BiLogger.currentActivity, BiLogger.mVersionCode, BiLogger.mHasAccountLogin);
@@ -105,14 +105,14 @@ public class BiLogger
     public static BiLogger log(string sCategory)
     {
         if (BiLogger.bNoLib || BiLogger.LoggerJava == null)
-            return new BiLogger((AndroidJavaObject) null);
+            return new BiLogger(null);
         // init runs again on every log call, so the init message and Java init call repeat with
         // each event.
         BiLogger.init();
-        AndroidJavaObject androidJavaObject = BiLogger.LoggerJava.CallStatic<AndroidJavaObject>(nameof(log), sCategory).Call<AndroidJavaObject>("setAppId", BiLogger.PACKAGENAME);
+        AndroidJavaObject javaLog = BiLogger.LoggerJava.CallStatic<AndroidJavaObject>(nameof(log), sCategory).Call<AndroidJavaObject>("setAppId", BiLogger.PACKAGENAME);
         if (BiLogger.mBuildType.Equals(BiLogger.DEBUG))
-            UnityEngine.Debug.Log(("[BI] log, category = " + sCategory));
-        return new BiLogger(androidJavaObject);
+            UnityEngine.Debug.Log("[BI] log, category = " + sCategory);
+        return new BiLogger(javaLog);
     }
 
     public BiLogger addData(string key, string value)
@@ -163,7 +163,7 @@ public class BiLogger
         {
             BiLogger.mHasAccountLogin = false;
             BiLogger.setAccountLogin(BiLogger.mHasAccountLogin);
-            UnityEngine.Debug.LogWarning(("[BI] send, mHasAccountLogin is changed to" + BiLogger.mHasAccountLogin));
+            UnityEngine.Debug.LogWarning("[BI] send, mHasAccountLogin is changed to" + BiLogger.mHasAccountLogin);
         }
         BiLogger.mThis.Call(nameof(send));
         if (!BiLogger.mBuildType.Equals(BiLogger.DEBUG))

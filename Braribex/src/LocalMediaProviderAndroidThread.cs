@@ -21,13 +21,13 @@ public class LocalMediaProviderAndroidThread
         t.Start();
     }
 
-    private void Execute(Action p_preTask)
+    private void Execute(Action p_task)
     {
         lock (_locker)
         {
-            if (null != p_preTask)
+            if (null != p_task)
             {
-                p_preTask();
+                p_task();
             }
         }
     }

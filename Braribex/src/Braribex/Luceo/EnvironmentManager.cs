@@ -140,9 +140,9 @@ namespace Braribex.Luceo
 
             // The manifest is expected as an object with a data array of name, scene and thumbnail
             // entries, the shape JsonUtility needs.
-            Manifest list = JsonUtility.FromJson<Manifest>(envJson);
+            Manifest manifest = JsonUtility.FromJson<Manifest>(envJson);
 
-            foreach (Profile profile in list.data)
+            foreach (Profile profile in manifest.data)
             {
                 EnvironmentToggle envToggle = GameObject.Instantiate(togglePrototype, toggleList, false);
                 envToggle.toggle.group = toggleGroup;
@@ -213,7 +213,7 @@ namespace Braribex.Luceo
                 }
             }
 
-            environments = list.data;
+            environments = manifest.data;
 
             if (environments != null && environments.Length > 0)
             {
@@ -335,10 +335,10 @@ namespace Braribex.Luceo
 
             if (bundle != null)
             {
-                var scene = bundle.GetAllScenePaths();
+                var scenePaths = bundle.GetAllScenePaths();
                 // Only the first scene in the bundle is loaded, so each bundle is expected to hold
                 // exactly one scene.
-                AsyncOperation async = SceneManager.LoadSceneAsync(scene[0], LoadSceneMode.Additive);
+                AsyncOperation async = SceneManager.LoadSceneAsync(scenePaths[0], LoadSceneMode.Additive);
                 async.allowSceneActivation = true;
                 // Waiting here means OnSceneLoaded has already run by the time the name is
                 // recorded below.

@@ -2,7 +2,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
-using s = System;
 using Braribex.ViveToolkit;
 
 namespace Braribex.Luceo

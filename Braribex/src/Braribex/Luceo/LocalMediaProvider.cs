@@ -165,17 +165,17 @@ namespace Braribex.Luceo
                 }
             }
 
-            LocalMediaInfo info2;
-            if (mediaInfoDictionary.TryGetValue(id, out info2) == false)
+            LocalMediaInfo mediaInfo;
+            if (mediaInfoDictionary.TryGetValue(id, out mediaInfo) == false)
             {
                 ReadMediaInfoFileTaskInfo task = new ReadMediaInfoFileTaskInfo(id);
                 ReadMediaInfoFile(task);
-                info2 = task.mediaInfo;
+                mediaInfo = task.mediaInfo;
                 // Defaults are cached too, so a video with no settings file does not trigger a
                 // disk read on every lookup.
-                mediaInfoDictionary.Add(id, info2);
+                mediaInfoDictionary.Add(id, mediaInfo);
             }
-            return info2;
+            return mediaInfo;
         }
 
         public static string GetParentDirPath(string path)
@@ -265,7 +265,7 @@ namespace Braribex.Luceo
                             item.duration = (int)duration;
                             item.allowFormatChange = true;
                             item.privateData = info;
-                            GetProjectionFormat(item);
+                            AssignProjectionFormat(item);
                             result.Add(item);
                         }
                         cursor.Call("close");
@@ -318,7 +318,7 @@ namespace Braribex.Luceo
                             item.duration = (int)duration;
                             item.allowFormatChange = true;
                             item.privateData = info;
-                            GetProjectionFormat(item);
+                            AssignProjectionFormat(item);
                             result.Add(item);
 
                             sendResult(result.ToArray());
@@ -343,30 +343,30 @@ namespace Braribex.Luceo
                 }
                 else if (query.StartsWith("primary:"))
                 {
-                    AndroidJavaObject Environment = new AndroidJavaObject("android.os.Environment");
-                    AndroidJavaObject storageDirectory = Environment.CallStatic<AndroidJavaObject>("getExternalStorageDirectory");
+                    AndroidJavaObject environment = new AndroidJavaObject("android.os.Environment");
+                    AndroidJavaObject storageDirectory = environment.CallStatic<AndroidJavaObject>("getExternalStorageDirectory");
                     // Index 1 of the split is used as the relative folder, so "primary:Movies"
                     // becomes "<external storage>/Movies". Any text after a second colon is
                     // dropped.
                     string path = storageDirectory.Call<string>("getAbsolutePath") + "/" + query.Split(':')[1];
                     MediaItem item = new MediaItem(Id, query, false, string.Empty, path, null);
-                    GetProjectionFormat(item);
+                    AssignProjectionFormat(item);
                     item.allowFormatChange = true;
                     sendResult(new MediaItem[] { item });
                 }
                 else if (query.Contains(":"))
                 {
-                    string[] result2 = query.Split(':');
+                    string[] parts = query.Split(':');
                     // Only the form "uuid:folder" with exactly one colon is accepted.
-                    if (result2.Length != 2)
+                    if (parts.Length != 2)
                     {
                         sendError("Invalid query: " + query);
                     }
                     else
                     {
-                        // result[0] = uuid
-                        // result[1] = directory name
-                        string uuid = result2[0];
+                        // parts[0] = uuid
+                        // parts[1] = directory name
+                        string uuid = parts[0];
                         // https://developer.android.com/reference/android/content/Context.html
                         // https://developer.android.com/reference/android/os/storage/StorageManager.html
                         string service = new AndroidJavaClass("android.content.Context").GetStatic<string>("STORAGE_SERVICE");
@@ -384,7 +384,7 @@ namespace Braribex.Luceo
                             {
                                 string path = storageVolume.Call<string>("getPath") + "/" + query.Split(':')[1];
                                 MediaItem item = new MediaItem(Id, query, false, string.Empty, path, null);
-                                GetProjectionFormat(item);
+                                AssignProjectionFormat(item);
                                 item.allowFormatChange = true;
                                 sendResult(new MediaItem[] { item });
                                 found = true;
@@ -451,7 +451,7 @@ namespace Braribex.Luceo
                     },
                     null);
 
-                GetProjectionFormat(item);
+                AssignProjectionFormat(item);
                 return item;
             }
 
@@ -685,7 +685,7 @@ namespace Braribex.Luceo
         {
             return Path.Combine(AppDataDirPath, fileId + ".xml");
         }
-        private void GetProjectionFormat(MediaItem p_item)
+        private void AssignProjectionFormat(MediaItem p_item)
         {
             AssignProjectorType(p_item);
         }

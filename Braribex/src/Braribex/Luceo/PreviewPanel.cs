@@ -62,7 +62,7 @@ namespace Braribex.Luceo
                 {
                     // Local items show their parent folder instead of an author; comparison is
                     // ordinal, so case must match exactly.
-                    if (item.provider.Equals("local", StringComparison.Ordinal))
+                    if (item.provider.Equals(LocalMediaProvider.Id, StringComparison.Ordinal))
                     {
                         description.text = LocalMediaProvider.GetParentDirPath(item.contentUrl);
                     }
@@ -103,7 +103,7 @@ namespace Braribex.Luceo
                 }
 
                 if (partnerMessage != null)
-                    partnerMessage.SetActive(item.provider == "vimeo");
+                    partnerMessage.SetActive(item.provider == VimeoMediaProvider.Id);
             }
             else
             {
@@ -128,7 +128,7 @@ namespace Braribex.Luceo
                 if(hoverIcon != null)
                 {
                     hoverIcon.sprite = null;
-                    hoverIcon.color = new Color(0,0,0,0);
+                    hoverIcon.color = Color.clear;
                 }
 
                 if(partnerMessage != null)
@@ -143,7 +143,7 @@ namespace Braribex.Luceo
         {
             // on Android, thumbnails of "local" items are downsampled
             bool downsampled = Application.platform == RuntimePlatform.Android
-                && item != null && string.Equals(item.provider, "local", StringComparison.Ordinal);
+                && item != null && string.Equals(item.provider, LocalMediaProvider.Id, StringComparison.Ordinal);
 
             // Thumbnails are treated as vertically stacked stereo images.
             thumbnailSprite = StereoSprite.Create(texture, StereoFormat.TopBottom, downsampled);

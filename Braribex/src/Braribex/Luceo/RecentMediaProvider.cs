@@ -135,26 +135,25 @@ namespace Braribex.Luceo
         {
             items.Clear();
             Debug.Log("Loading recent items...", this);
-            string[] stringArray = PlayerPrefsEx.GetStringArray(PlayerPrefsKey_RecentVideos);
+            string[] savedUris = PlayerPrefsEx.GetStringArray(PlayerPrefsKey_RecentVideos);
             // Clears only the in-memory list when prefs are cleared. A later Save writes it back
             // empty.
             ViveVideo.onPlayerPrefsCleared += OnPlayerPrefsCleared;
-            if (stringArray != null && stringArray.Length > 0)
+            if (savedUris != null && savedUris.Length > 0)
             {
-                queriesExpected = stringArray.Length;
+                queriesExpected = savedUris.Length;
                 queriesReturned = 0;
-                queryResult = new MediaItem[stringArray.Length];
-                int num = 0;
-                string[] array = stringArray;
-                foreach (string text in array)
+                queryResult = new MediaItem[savedUris.Length];
+                int nextIndex = 0;
+                foreach (string uri in savedUris)
                 {
-                    Debug.Log("Loading recent item: " + text, this);
+                    Debug.Log("Loading recent item: " + uri, this);
                     // Each callback captures its own slot, so items reload in saved order whatever
                     // order the callbacks arrive in.
-                    int index = num++;
-                    MediaProvider.Query(text, delegate (MediaItem[] items)
+                    int index = nextIndex++;
+                    MediaProvider.Query(uri, delegate (MediaItem[] results)
                     {
-                        OnQuerySuccess(index, items);
+                        OnQuerySuccess(index, results);
                     }, OnQueryError);
                 }
             }
@@ -170,13 +169,13 @@ namespace Braribex.Luceo
             items.Clear();
         }
 
-        private void OnQuerySuccess(int index, MediaItem[] items)
+        private void OnQuerySuccess(int index, MediaItem[] results)
         {
-            if (items != null && items.Length > 0)
+            if (results != null && results.Length > 0)
             {
                 // Only the first result for a URI is kept. Empty results leave a null slot that is
                 // skipped later.
-                queryResult[index] = items[0];
+                queryResult[index] = results[0];
             }
             OnQueryReturned();
         }
@@ -192,8 +191,7 @@ namespace Braribex.Luceo
             // called back.
             if (queriesExpected == ++queriesReturned)
             {
-                MediaItem[] array = queryResult;
-                foreach (MediaItem mediaItem in array)
+                foreach (MediaItem mediaItem in queryResult)
                 {
                     if (mediaItem != null)
                     {

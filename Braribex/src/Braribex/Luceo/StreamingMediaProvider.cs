@@ -34,10 +34,9 @@ namespace Braribex.Luceo
                 if (rootItems == null)
                 {
                     this.tempRoot = new List<MediaItem>();
-                    string[] array = channels;
                     // Channels are queried one at a time because isDone and tempRoot are shared by
                     // all callbacks.
-                    foreach (string uri in array)
+                    foreach (string uri in channels)
                     {
                         isDone = false;
                         MediaProvider.Query(uri, OnResultReceived, OnResultError);

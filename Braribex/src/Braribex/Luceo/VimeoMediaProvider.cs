@@ -111,7 +111,7 @@ namespace Braribex.Luceo
                     }
                     else
                     {
-                        Debug.LogError(www.error + ": https://api.vimeo.com" + query);
+                        Debug.LogError(www.error + ": " + BaseUrl + query);
                         sendError(www.error);
                     }
                 }

@@ -41,9 +41,9 @@ public class ViveAndroidBiTracker : IBiTracker
             {
                 try
                 {
-                    AndroidJavaClass cls_Build = new AndroidJavaClass("android.os.SystemProperties");
+                    AndroidJavaClass systemProperties = new AndroidJavaClass("android.os.SystemProperties");
                     // If the property is absent, the given default "none" is returned.
-                    _romVersion = cls_Build.CallStatic<string>("get", new object[] { "ro.product.version", "none" });
+                    _romVersion = systemProperties.CallStatic<string>("get", new object[] { "ro.product.version", "none" });
                 }
                 catch (AndroidJavaException ex)
                 {

@@ -174,7 +174,7 @@ namespace Braribex.Luceo
                     {
                         // Trending needs no request, because its title comes from the serialized
                         // TrendingTitle.
-                        items[0] = new MediaItem(Id, query, true, TrendingTitle, query + "/videos", (string)null);
+                        items[0] = new MediaItem(Id, query, true, TrendingTitle, query + "/videos", null);
 
                         sendResult(items);
                         yield break;
@@ -188,27 +188,27 @@ namespace Braribex.Luceo
                     
                     finalQuery += "&key=" + AuthorizationToken;
 
-                    using UnityWebRequest channelInfoRequest = UnityWebRequest.Get(finalQuery);
+                    using UnityWebRequest playlistInfoRequest = UnityWebRequest.Get(finalQuery);
 
-                    yield return channelInfoRequest.SendWebRequest();
+                    yield return playlistInfoRequest.SendWebRequest();
 
-                    if (channelInfoRequest.isDone && string.IsNullOrEmpty(channelInfoRequest.error))
+                    if (playlistInfoRequest.isDone && string.IsNullOrEmpty(playlistInfoRequest.error))
                     {
                         // Only the first returned playlist is read. An empty items list means
                         // the playlist does not exist.
-                        PlaylistInfo playlistInfo = JsonUtility.FromJson<PlaylistInfo>(channelInfoRequest.downloadHandler.text);
+                        PlaylistInfo playlistInfo = JsonUtility.FromJson<PlaylistInfo>(playlistInfoRequest.downloadHandler.text);
                         if (playlistInfo.items.Count == 0)
                         {
                             sendError("Playlist not found: " + query);
                             yield break;
                         }
-                        items[0] = new MediaItem(Id, query, true, playlistInfo.items[0].snippet.title, query + "/videos", (string)null);
+                        items[0] = new MediaItem(Id, query, true, playlistInfo.items[0].snippet.title, query + "/videos", null);
                         sendResult(items);
                     }
                     else
                     {
-                        Debug.LogError(channelInfoRequest.error + ": " + finalQuery);
-                        sendError(channelInfoRequest.error);
+                        Debug.LogError(playlistInfoRequest.error + ": " + finalQuery);
+                        sendError(playlistInfoRequest.error);
                     }
 
                 }
